@@ -1,0 +1,174 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.ServiceModel;
+using System.Threading;
+using System.Windows.Forms;
+using FlipControllerWinForm;
+using Microsoft.Win32;
+using Stubs;
+using Windows7.Sensors;
+using Xunit;
+using Xunit.v3;
+
+namespace Tests
+{
+    /// <summary>
+    /// One FlipController, hosted with Start() by the first test and ended with Stop() by the last,
+    /// in declaration order; each test plays Windows' part on the form's thread.
+    /// </summary>
+    [TestMethodOrderer(typeof(UnorderedTestMethodOrderer))]
+    public class WindowsTriggerTests
+    {
+        private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+
+        static WindowsTriggerTests()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "FlipControllerTests-" + Guid.NewGuid());
+            Environment.SetEnvironmentVariable("FLIPCONTROLLER_MACHINE", folder);
+        }
+
+        private static FlipController Instance
+        {
+            get { return (FlipController)typeof(FlipController).GetField("mInstance", Private).GetValue(null); }
+        }
+
+        private static void OnFormThread(string method, params object[] args)
+        {
+            Instance.Invoke(new Action(() => typeof(FlipController).GetMethod(method, Private).Invoke(Instance, args)));
+        }
+
+        private static void SensorChange()
+        {
+            OnFormThread("WndProc", Message.Create(Instance.Handle, 0x0400, (IntPtr)250, IntPtr.Zero));
+        }
+
+        private static void Lid(bool open)
+        {
+            IntPtr setting = Marshal.AllocHGlobal(28);
+            Marshal.Copy(new Guid("BA3E0F4D-B817-4094-A2D1-D56379E6A0F3").ToByteArray(), 0, setting, 16);
+            Marshal.WriteInt32(setting, 16, 4);
+            Marshal.WriteInt32(setting, 20, open ? 1 : 0);
+            Marshal.WriteInt32(setting, 24, 0);
+            try
+            {
+                OnFormThread("WndProc", Message.Create(Instance.Handle, 0x0218, (IntPtr)0x8013, setting));
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(setting);
+            }
+        }
+
+        [Fact]
+        public void HostedStartAppliesTheState()
+        {
+            Assert.Equal("Notifier not started", Assert.Throws<InvalidOperationException>(() => FlipController.Stop()).Message);
+            Machine.Flip(true);
+            FlipController.Start();
+            Machine.WaitFor("off,off,off");
+            Assert.NotNull(Instance);
+        }
+
+        [Fact]
+        public void SensorChangeMessageRechecks()
+        {
+            Machine.Flip(false);
+            SensorChange();
+            Assert.Equal("on,on,on", Machine.Devices());
+            Machine.Flip(true);
+            SensorChange();
+            Assert.Equal("off,off,off", Machine.Devices());
+        }
+
+        [Fact]
+        public void ClosedLidCountsAsLaptopMode()
+        {
+            Machine.Flip(true);
+            SensorChange();
+            Lid(false);
+            Assert.Equal("on,on,on", Machine.Devices());
+            SensorChange();
+            Assert.Equal("on,on,on", Machine.Devices());
+
+            // Not flipped any more: closing the lid runs no check.
+            Lid(true);
+            StandInMachine.Write("keyboardlight", "untouched");
+            Lid(false);
+            Assert.Equal("untouched", StandInMachine.Read("keyboardlight"));
+            Lid(true);
+        }
+
+        [Fact]
+        public void ResumeDropsSensorChangesForOneSecondThenRechecks()
+        {
+            Machine.Flip(false);
+            SensorChange();
+            System.Timers.Timer delay = (System.Timers.Timer)typeof(FlipController).GetField("_resumeCheckStatusDelayTimer", Private).GetValue(Instance);
+            delay.Stop();
+            delay.Start();
+            typeof(FlipController).GetField("_resumeIn1s", Private).SetValue(Instance, true);
+            Machine.Flip(true);
+            SensorChange();
+            Assert.Equal("on,on,on", Machine.Devices());
+            Machine.WaitFor("off,off,off");
+        }
+
+        [Fact]
+        public void ConsoleConnectRechecksAndLockDoesNot()
+        {
+            Machine.Flip(false);
+            SensorChange();
+            Machine.Flip(true);
+            OnFormThread("SystemEvents_SessionSwitch", null, new SessionSwitchEventArgs(SessionSwitchReason.SessionLock));
+            Assert.Equal("on,on,on", Machine.Devices());
+            OnFormThread("SystemEvents_SessionSwitch", null, new SessionSwitchEventArgs(SessionSwitchReason.ConsoleConnect));
+            Assert.Equal("off,off,off", Machine.Devices());
+        }
+
+        [Fact]
+        public void ReadySensorArrivalRechecksAndOtherStatesDoNot()
+        {
+            SensorEnterEventHandler sensorEnter = (SensorEnterEventHandler)typeof(SensorManager).GetField("SensorEnter", Private).GetValue(null);
+            Sensor sensor = new Sensor { FriendlyName = "G-sensor" };
+            Machine.Flip(false);
+            SensorChange();
+            Machine.Flip(true);
+            sensorEnter(sensor, SensorState.Initializing);
+            Assert.Equal("on,on,on", Machine.Devices());
+            sensorEnter(sensor, SensorState.Ready);
+            Assert.Equal("off,off,off", Machine.Devices());
+        }
+
+        [Fact]
+        public void WifiPowerFollowsTheFlipThroughTheService()
+        {
+            using (ServiceHost service = new ServiceHost(typeof(WifiPowerServer.WifiPowerService)))
+            {
+                service.Open();
+                StandInMachine.Write("wifiadapter", "wlan0");
+                Machine.Flip(true);
+                SensorChange();
+                Assert.Equal("wlan0: low", StandInMachine.Read("wifipower"));
+                Machine.Flip(false);
+                SensorChange();
+                Assert.Equal("wlan0: normal", StandInMachine.Read("wifipower"));
+
+                File.Delete(Path.Combine(StandInMachine.Folder, "wifiadapter"));
+                File.Delete(Path.Combine(StandInMachine.Folder, "wifipower"));
+                Machine.Flip(true);
+                SensorChange();
+                Assert.Null(StandInMachine.Read("wifipower"));
+            }
+        }
+
+        [Fact]
+        public void HostedStopClosesTheForm()
+        {
+            FlipController form = Instance;
+            FlipController.Stop();
+            Assert.True(form.IsDisposed);
+        }
+    }
+}
