@@ -1,14 +1,12 @@
+// Stand-in for the laptop's hardware: each device's state is a small text file in one folder,
+// FLIPCONTROLLER_MACHINE or else ./machine. Inputs: flipsensor (1 is flipped) and wifiadapter (the
+// adapter's name); a missing file reads as not flipped, no adapter. Outputs: keyboardlight, gsensor
+// and touchpad (on or off) and wifipower (adapter: low or normal).
 using System;
 using System.IO;
 
 namespace Stubs
 {
-    /// <summary>
-    /// Stand-in for the laptop's hardware: each device's state is a small text file in one folder,
-    /// FLIPCONTROLLER_MACHINE or else ./machine. Inputs: flipsensor (1 is flipped) and wifiadapter
-    /// (the adapter's name); a missing file reads as not flipped, no adapter. Outputs:
-    /// keyboardlight, gsensor and touchpad (on or off) and wifipower (adapter: low or normal).
-    /// </summary>
     public static class StandInMachine
     {
         public static string Folder

@@ -7,6 +7,16 @@ using Xunit;
 
 namespace Tests
 {
+    static class Program
+    {
+        // Mono aborts the background threads when Main returns, and its timer thread can fail on
+        // that abort and end the run with an error; Environment.Exit ends it without the abort.
+        static void Main(string[] args)
+        {
+            Environment.Exit(Xunit.Runner.InProc.SystemConsole.ConsoleRunner.Run(args).GetAwaiter().GetResult());
+        }
+    }
+
     static class Machine
     {
         public static void Flip(bool flipped)

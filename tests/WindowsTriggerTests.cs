@@ -1,8 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using System.ServiceModel;
 using System.Threading;
 using System.Windows.Forms;
 using FlipControllerWinForm;
@@ -27,6 +27,9 @@ namespace Tests
         {
             string folder = Path.Combine(Path.GetTempPath(), "FlipControllerTests-" + Guid.NewGuid());
             Environment.SetEnvironmentVariable("FLIPCONTROLLER_MACHINE", folder);
+            // Mono's WCF client hands its completions to the calling thread's synchronization
+            // context, which a call from the form's thread blocks until it times out; Windows' does not.
+            WindowsFormsSynchronizationContext.AutoInstall = false;
         }
 
         private static FlipController Instance
@@ -67,8 +70,14 @@ namespace Tests
             Assert.Equal("Notifier not started", Assert.Throws<InvalidOperationException>(() => FlipController.Stop()).Message);
             Machine.Flip(true);
             FlipController.Start();
-            Machine.WaitFor("off,off,off");
+            // mInstance is set once the initial check is done.
+            for (int i = 0; i < 200 && Instance == null; i++)
+            {
+                Thread.Sleep(100);
+            }
             Assert.NotNull(Instance);
+            Assert.False(Instance.Visible);
+            Assert.Equal("off,off,off", Machine.Devices());
         }
 
         [Fact]
@@ -144,22 +153,33 @@ namespace Tests
         [Fact]
         public void WifiPowerFollowsTheFlipThroughTheService()
         {
-            using (ServiceHost service = new ServiceHost(typeof(WifiPowerServer.WifiPowerService)))
+            ProcessStartInfo start = new ProcessStartInfo("mono", "WifiPowerServer.exe");
+            start.WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            start.UseShellExecute = false;
+            start.RedirectStandardOutput = true;
+            using (Process service = Process.Start(start))
             {
-                service.Open();
-                StandInMachine.Write("wifiadapter", "wlan0");
-                Machine.Flip(true);
-                SensorChange();
-                Assert.Equal("wlan0: low", StandInMachine.Read("wifipower"));
-                Machine.Flip(false);
-                SensorChange();
-                Assert.Equal("wlan0: normal", StandInMachine.Read("wifipower"));
+                try
+                {
+                    service.StandardOutput.ReadLine();
+                    StandInMachine.Write("wifiadapter", "wlan0");
+                    Machine.Flip(true);
+                    SensorChange();
+                    Assert.Equal("wlan0: low", StandInMachine.Read("wifipower"));
+                    Machine.Flip(false);
+                    SensorChange();
+                    Assert.Equal("wlan0: normal", StandInMachine.Read("wifipower"));
 
-                File.Delete(Path.Combine(StandInMachine.Folder, "wifiadapter"));
-                File.Delete(Path.Combine(StandInMachine.Folder, "wifipower"));
-                Machine.Flip(true);
-                SensorChange();
-                Assert.Null(StandInMachine.Read("wifipower"));
+                    File.Delete(Path.Combine(StandInMachine.Folder, "wifiadapter"));
+                    File.Delete(Path.Combine(StandInMachine.Folder, "wifipower"));
+                    Machine.Flip(true);
+                    SensorChange();
+                    Assert.Null(StandInMachine.Read("wifipower"));
+                }
+                finally
+                {
+                    service.Kill();
+                }
             }
         }
 

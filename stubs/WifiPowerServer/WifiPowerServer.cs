@@ -1,6 +1,7 @@
 // Stand-in for the WifiPowerServer service, which sets the Wi-Fi adapter's power on the laptop:
 // a console program hosting the contract that FlipController's client calls, working on the
 // stand-in machine (Stubs.StandInMachine). Its endpoint is in its App.config.
+using System;
 using System.ServiceModel;
 using System.Threading;
 using StaticTools;
@@ -42,6 +43,7 @@ namespace WifiPowerServer
             using (ServiceHost host = new ServiceHost(typeof(WifiPowerService)))
             {
                 host.Open();
+                Console.WriteLine("WifiPowerServer listening at " + host.Description.Endpoints[0].Address);
                 Thread.Sleep(Timeout.Infinite);
             }
         }
