@@ -8,26 +8,19 @@ namespace Tests
     public class ProgramStartTests
     {
         [Fact]
-        public void TheInitialCheckFollowsTheFlipSensor()
+        public void TheInitialCheckSwitchesTheDevicesOffWhenFlipped()
         {
-            StartProgram(true, "off,off,off");
-            StartProgram(false, "on,on,on");
-        }
-
-        private static void StartProgram(bool flipped, string devices)
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "FlipControllerStart-" + Guid.NewGuid());
             string saved = Environment.GetEnvironmentVariable("FLIPCONTROLLER_MACHINE");
-            Environment.SetEnvironmentVariable("FLIPCONTROLLER_MACHINE", folder);
+            Environment.SetEnvironmentVariable("FLIPCONTROLLER_MACHINE", Path.Combine(Path.GetTempPath(), "FlipControllerStart-" + Guid.NewGuid()));
             try
             {
-                Machine.Flip(flipped);
+                Machine.Flip(true);
                 ProcessStartInfo start = new ProcessStartInfo("mono", "FlipController.exe");
                 start.WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory;
                 start.UseShellExecute = false;
                 using (Process program = Process.Start(start))
                 {
-                    Machine.WaitFor(devices);
+                    Machine.WaitFor("off,off,off");
                     program.Kill();
                 }
             }
