@@ -489,7 +489,7 @@ namespace FlipControllerWinForm
             if (wParam.ToInt32() == PBT_POWERSETTINGCHANGE)
             {
                 POWERBROADCAST_SETTING ps = (POWERBROADCAST_SETTING)Marshal.PtrToStructure(lParam, typeof(POWERBROADCAST_SETTING));
-                IntPtr pData = lParam + Marshal.SizeOf(ps);
+                IntPtr pData = lParam + (int)Marshal.OffsetOf(typeof(POWERBROADCAST_SETTING), "Data");
                 int isOn = (int)Marshal.PtrToStructure(pData, typeof(Int32));
 
                 if (ps.PowerSetting == GUID_LIDSWITCH_STATE_CHANGE)
@@ -530,7 +530,7 @@ namespace FlipControllerWinForm
         #region Wifi
         /// <summary>
         /// Does nothing unless SupportWifiPowerChange returns true. The client is created once and
-        /// then reused for every later call.
+        /// then reused until a call fails; the next call then creates a new one.
         /// </summary>
         public void SetWifiPower(bool setLow)
         {
@@ -564,17 +564,27 @@ namespace FlipControllerWinForm
                     }
                 }
                 
-                if (wifiPowerServer == null)
+                try
                 {
-                    StaticTools.Tools.ShowLog("wifiPowerServer == null", System.Diagnostics.Process.GetCurrentProcess().SessionId.ToString(), false);
+                    if (wifiPowerServer == null)
+                    {
+                        StaticTools.Tools.ShowLog("wifiPowerServer == null", System.Diagnostics.Process.GetCurrentProcess().SessionId.ToString(), false);
+                    }
+                    else if (!wifiPowerServer.Initial())
+                    {
+                        StaticTools.Tools.ShowLog("wifiPowerServer.Initial() is false", System.Diagnostics.Process.GetCurrentProcess().SessionId.ToString(), false);
+                    }
+                    else
+                    {
+                        wifiPowerServer.SetPower(setLow, StaticTools.WifiStaticSettings.SupportWifiSetting);
+                    }
                 }
-                else if (!wifiPowerServer.Initial())
+                catch (Exception ex)
                 {
-                    StaticTools.Tools.ShowLog("wifiPowerServer.Initial() is false", System.Diagnostics.Process.GetCurrentProcess().SessionId.ToString(), false);
-                }
-                else
-                {
-                    wifiPowerServer.SetPower(setLow, StaticTools.WifiStaticSettings.SupportWifiSetting);
+                    // The service dropped or restarted: the client can be faulted, so it is dropped.
+                    StaticTools.Tools.ShowLog("SetWifiPower get error :" + ex.Message, System.Diagnostics.Process.GetCurrentProcess().SessionId.ToString(), false);
+                    wifiPowerServer.Abort();
+                    wifiPowerServer = null;
                 }
                 StaticTools.Tools.ShowLog("SetWifiPower end", System.Diagnostics.Process.GetCurrentProcess().SessionId.ToString(), false);
             }
@@ -614,8 +624,21 @@ namespace FlipControllerWinForm
 
         private void endForm()
         {
+            // Releases the hooks and the timer, so that the closed form no longer reacts.
+            Microsoft.Win32.SystemEvents.SessionSwitch -= new Microsoft.Win32.SessionSwitchEventHandler(SystemEvents_SessionSwitch);
+            SensorManager.SensorEnter -= new SensorEnterEventHandler(SensorEnterHandler);
+            if (_watcher != null)
+            {
+                _watcher.Stop();
+                _watcher.Dispose();
+            }
+            if (_resumeCheckStatusDelayTimer != null)
+            {
+                _resumeCheckStatusDelayTimer.Dispose();
+            }
             Close();
-            Application.Exit();
+            // Ends this thread's message loop only; the host's own forms keep running.
+            Application.ExitThread();
         }
         #endregion
 

@@ -49,11 +49,10 @@ namespace Tests
 
         private static void Lid(bool open)
         {
-            IntPtr setting = Marshal.AllocHGlobal(28);
+            IntPtr setting = Marshal.AllocHGlobal(24);
             Marshal.Copy(new Guid("BA3E0F4D-B817-4094-A2D1-D56379E6A0F3").ToByteArray(), 0, setting, 16);
             Marshal.WriteInt32(setting, 16, 4);
             Marshal.WriteInt32(setting, 20, open ? 1 : 0);
-            Marshal.WriteInt32(setting, 24, 0);
             try
             {
                 OnFormThread("WndProc", Message.Create(Instance.Handle, 0x0218, (IntPtr)0x8013, setting));
@@ -150,18 +149,24 @@ namespace Tests
             Assert.Equal("off,off,off", Machine.Devices());
         }
 
-        [Fact]
-        public void WifiPowerFollowsTheFlipThroughTheService()
+        private static Process StartWifiPowerServer()
         {
             ProcessStartInfo start = new ProcessStartInfo("mono", "WifiPowerServer.exe");
             start.WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory;
             start.UseShellExecute = false;
             start.RedirectStandardOutput = true;
-            using (Process service = Process.Start(start))
+            Process service = Process.Start(start);
+            service.StandardOutput.ReadLine();
+            return service;
+        }
+
+        [Fact]
+        public void WifiPowerFollowsTheFlipThroughTheService()
+        {
+            using (Process service = StartWifiPowerServer())
             {
                 try
                 {
-                    service.StandardOutput.ReadLine();
                     StandInMachine.Write("wifiadapter", "wlan0");
                     Machine.Flip(true);
                     SensorChange();
@@ -169,6 +174,28 @@ namespace Tests
                     Machine.Flip(false);
                     SensorChange();
                     Assert.Equal("wlan0: normal", StandInMachine.Read("wifipower"));
+                }
+                finally
+                {
+                    service.Kill();
+                    service.WaitForExit();
+                }
+            }
+
+            // The service drops while flipped: the check still records the state, so the lid
+            // rule sees it; the restarted service is called again.
+            Machine.Flip(true);
+            SensorChange();
+            Lid(false);
+            Assert.Equal("on,on,on", Machine.Devices());
+            Lid(true);
+            using (Process service = StartWifiPowerServer())
+            {
+                try
+                {
+                    Machine.Flip(true);
+                    SensorChange();
+                    Assert.Equal("wlan0: low", StandInMachine.Read("wifipower"));
 
                     File.Delete(Path.Combine(StandInMachine.Folder, "wifiadapter"));
                     File.Delete(Path.Combine(StandInMachine.Folder, "wifipower"));
@@ -184,11 +211,22 @@ namespace Tests
         }
 
         [Fact]
-        public void HostedStopClosesTheForm()
+        public void HostedStopClosesTheFormAndLeavesTheHostsForms()
         {
+            Form hostForm = new Form();
+            Thread host = new Thread(() => Application.Run(hostForm));
+            host.SetApartmentState(ApartmentState.STA);
+            host.Start();
+            for (int i = 0; i < 200 && !hostForm.IsHandleCreated; i++)
+            {
+                Thread.Sleep(100);
+            }
             FlipController form = Instance;
             FlipController.Stop();
             Assert.True(form.IsDisposed);
+            Assert.False(host.Join(1000));
+            hostForm.Invoke(new MethodInvoker(hostForm.Close));
+            Assert.True(host.Join(10000));
         }
     }
 }

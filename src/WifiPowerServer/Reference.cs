@@ -65,7 +65,7 @@ namespace FlipControllerWinForm.WifiPowerServer {
         /// <remarks/>
         public bool Initial() {
             // Each call goes over the channel. Once the channel is faulted, calls throw here, and
-            // FlipController keeps reusing this client.
+            // FlipController drops this client and creates a new one on its next call.
             return base.Channel.Initial();
         }
         
