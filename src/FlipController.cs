@@ -37,8 +37,8 @@ namespace FlipControllerWinForm
         /// </summary>
         private static FlipController mInstance;
 
-        // lock for _resume()
-        private static object _lock = new object();
+        // Lock for the resume window (_resumeIn1s), shared by the resume and sensor-change paths
+        private static object _resumeLock = new object();
         private ManagementEventWatcher _watcher;
         /// <summary>
         /// True while the 1 s post-resume timer is pending. WndProc drops sensor-change messages in
@@ -50,7 +50,7 @@ namespace FlipControllerWinForm
         private System.Timers.Timer _resumeIngsTimer;
 
         // Check status lock
-        private static object _lockObj = new object();
+        private static object _flipStatusLock = new object();
 
         /// <summary>
         /// Stays false until the first UpdateFlipStatus call, so the first update that asks for a
@@ -124,7 +124,7 @@ namespace FlipControllerWinForm
         {
             try
             {
-                #region Lid notify
+                #region Session and power events
 
                 Microsoft.Win32.SystemEvents.SessionSwitch += new Microsoft.Win32.SessionSwitchEventHandler(SystemEvents_SessionSwitch);
 
@@ -145,7 +145,7 @@ namespace FlipControllerWinForm
         }
         #endregion
 
-        #region ShowHTOnAC
+        #region Session switch
         // RDP console
         private void SystemEvents_SessionSwitch(object sender, Microsoft.Win32.SessionSwitchEventArgs e)
         {
@@ -207,14 +207,14 @@ namespace FlipControllerWinForm
             try
             {
                 // http://msdn.microsoft.com/en-us/library/windows/desktop/aa394124(v=vs.85).aspx
-                int Flag = Convert.ToInt32(e.NewEvent.Properties["EventType"].Value);
+                int eventType = Convert.ToInt32(e.NewEvent.Properties["EventType"].Value);
 
                 // The log text treats 7 as resume.
-                if (Flag == 7)
+                if (eventType == 7)
                 {
-                    // _lock is shared with the sensor-change path in WndProc. That path therefore
-                    // sees _resumeIn1s and the timer restart together.
-                    lock (_lock)
+                    // _resumeLock is shared with the sensor-change path in WndProc. That path
+                    // therefore sees _resumeIn1s and the timer restart together.
+                    lock (_resumeLock)
                     {
                         StaticTools.Tools.ShowLog("SystemEvents_PowerModeChanged get resume 7", System.Diagnostics.Process.GetCurrentProcess().SessionId.ToString(), false);
 
@@ -242,12 +242,12 @@ namespace FlipControllerWinForm
                         // not session 0
                         else
                         {
-                            StaticTools.Tools.ShowLog("SystemEvents_PowerModeChanged Resume :" + Flag + "  check activeSessionID", System.Diagnostics.Process.GetCurrentProcess().SessionId.ToString(), false);
+                            StaticTools.Tools.ShowLog("SystemEvents_PowerModeChanged Resume :" + eventType + "  check activeSessionID", System.Diagnostics.Process.GetCurrentProcess().SessionId.ToString(), false);
                             // Outside session 0, only the instance running in the active console
                             // session reacts.
                             if (((int)StaticTools.ApplicationLoader.WTSGetActiveConsoleSessionId() == System.Diagnostics.Process.GetCurrentProcess().SessionId))
                             {
-                                StaticTools.Tools.ShowLog("SystemEvents_PowerModeChanged Resume :" + Flag + "  and get current sessionid", System.Diagnostics.Process.GetCurrentProcess().SessionId.ToString(), false);
+                                StaticTools.Tools.ShowLog("SystemEvents_PowerModeChanged Resume :" + eventType + "  and get current sessionid", System.Diagnostics.Process.GetCurrentProcess().SessionId.ToString(), false);
                                 if (_resumeCheckStatusDelayTimer != null)
                                 {
                                     _resumeCheckStatusDelayTimer.Stop();
@@ -381,7 +381,7 @@ namespace FlipControllerWinForm
         {
             // All triggers go through this lock. The comparison with the previous state and its
             // update happen as one step.
-            lock (_lockObj)
+            lock (_flipStatusLock)
             {
                 bool isFlipOver = StaticTools.Tools.IsFlipOver();
                 StaticTools.Tools.ShowLog("UpdateFlipStatus isFlipOver:" + isFlipOver + ", PreGMRNotify_IsFlipOver:" + PreGMRNotify_IsFlipOver + ", isLidClosed:" + isLidClosed, System.Diagnostics.Process.GetCurrentProcess().SessionId.ToString(), false);
@@ -459,7 +459,7 @@ namespace FlipControllerWinForm
                     switch (wParam)
                     {
                         case _GMR_Sensor_Change:
-                            lock (_lock)
+                            lock (_resumeLock)
                             {
                                 StaticTools.Tools.ShowLog("_GMR_Sensor_Change start,_resumeIn1s:" + _resumeIn1s, System.Diagnostics.Process.GetCurrentProcess().SessionId.ToString(), false);
                                 // In the 1 s after a resume, sensor messages are dropped, and the
