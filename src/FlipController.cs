@@ -47,8 +47,6 @@ namespace FlipControllerWinForm
         private bool _resumeIn1s = false;
         private System.Timers.Timer _resumeCheckStatusDelayTimer;
 
-        private System.Timers.Timer _resumeIngsTimer;
-
         // Check status lock
         private static object _flipStatusLock = new object();
 
@@ -108,8 +106,7 @@ namespace FlipControllerWinForm
             mInstance = this;
 
             // Forced false so that Application.Run never shows the window.
-            value = false;
-            base.SetVisibleCore(value);
+            base.SetVisibleCore(false);
         }
 
         // Notifies lid close/open
@@ -245,7 +242,7 @@ namespace FlipControllerWinForm
                             StaticTools.Tools.ShowLog("SystemEvents_PowerModeChanged Resume :" + eventType + "  check activeSessionID", System.Diagnostics.Process.GetCurrentProcess().SessionId.ToString(), false);
                             // Outside session 0, only the instance running in the active console
                             // session reacts.
-                            if (((int)StaticTools.ApplicationLoader.WTSGetActiveConsoleSessionId() == System.Diagnostics.Process.GetCurrentProcess().SessionId))
+                            if ((int)StaticTools.ApplicationLoader.WTSGetActiveConsoleSessionId() == System.Diagnostics.Process.GetCurrentProcess().SessionId)
                             {
                                 StaticTools.Tools.ShowLog("SystemEvents_PowerModeChanged Resume :" + eventType + "  and get current sessionid", System.Diagnostics.Process.GetCurrentProcess().SessionId.ToString(), false);
                                 if (_resumeCheckStatusDelayTimer != null)
@@ -306,7 +303,6 @@ namespace FlipControllerWinForm
                 // Check initial G-sensor
                 bool isFlipOver = UpdateFlipStatus(false);
                 StaticTools.Tools.ShowLog("MainWindow_SourceInitialized isFlipOver:" + isFlipOver, System.Diagnostics.Process.GetCurrentProcess().SessionId.ToString(), false);
-                IntPtr handle = this.Handle;
                 _resumeCheckStatusDelayTimer = new System.Timers.Timer();
                 _resumeCheckStatusDelayTimer.Interval = 1000;
                 // DelayTimer_Elapsed stops the timer itself, so each Start produces at most one
@@ -430,12 +426,12 @@ namespace FlipControllerWinForm
         #region Lid close notify
 
         /// <summary>
-        /// Flags 0 is DEVICE_NOTIFY_WINDOW_HANDLE, so lid broadcasts arrive as WM_POWERBROADCAST on
-        /// this window.
+        /// With DEVICE_NOTIFY_WINDOW_HANDLE, lid broadcasts arrive as WM_POWERBROADCAST on this
+        /// window.
         /// </summary>
         private void RegisterForPowerNotifications()
         {
-            RegisterPowerSettingNotification(Handle, ref GUID_LIDSWITCH_STATE_CHANGE, 0);
+            RegisterPowerSettingNotification(Handle, ref GUID_LIDSWITCH_STATE_CHANGE, DEVICE_NOTIFY_WINDOW_HANDLE);
         }
 
         /// <summary>
@@ -443,8 +439,6 @@ namespace FlipControllerWinForm
         /// </summary>
         protected override void WndProc(ref Message m)
         {
-            int wParam;
-
             try
             {
                 if (m.Msg == WM_POWERBROADCAST)
@@ -455,8 +449,7 @@ namespace FlipControllerWinForm
                 {
                     // Non-power messages are matched on wParam alone, whatever their message
                     // number.
-                    wParam = m.WParam.ToInt32();
-                    switch (wParam)
+                    switch (m.WParam.ToInt32())
                     {
                         case _GMR_Sensor_Change:
                             lock (_resumeLock)
@@ -489,8 +482,6 @@ namespace FlipControllerWinForm
             if (wParam.ToInt32() == PBT_POWERSETTINGCHANGE)
             {
                 POWERBROADCAST_SETTING ps = (POWERBROADCAST_SETTING)Marshal.PtrToStructure(lParam, typeof(POWERBROADCAST_SETTING));
-                IntPtr pData = lParam + (int)Marshal.OffsetOf(typeof(POWERBROADCAST_SETTING), "Data");
-                int isOn = (int)Marshal.PtrToStructure(pData, typeof(Int32));
 
                 if (ps.PowerSetting == GUID_LIDSWITCH_STATE_CHANGE)
                 {
@@ -510,7 +501,7 @@ namespace FlipControllerWinForm
                                 sessionAppear = true;
                             }
                         }
-                        else if (((int)StaticTools.ApplicationLoader.WTSGetActiveConsoleSessionId() == System.Diagnostics.Process.GetCurrentProcess().SessionId))
+                        else if ((int)StaticTools.ApplicationLoader.WTSGetActiveConsoleSessionId() == System.Diagnostics.Process.GetCurrentProcess().SessionId)
                         {
                             sessionAppear = true;
                         }
