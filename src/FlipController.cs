@@ -370,8 +370,8 @@ namespace FlipControllerWinForm
         }
 
         /// <summary>
-        ///     Purpose 1. Get Orientation Data
-        ///     Purpose 2. 3/4 notify app if orientation change
+        /// Reads whether the screen is flipped, applies it to the devices and Wi-Fi power, and
+        /// shows or cancels the toast when the state changes.
         /// </summary>
         private bool UpdateFlipStatus(bool showtoast)
         {
